@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml;
+using OptL;
+
+namespace A_IOZ
+{
+	public class IOZ : LevelsGenerator
+	{
+		public override void GenerateTemplate(ITemplateBuilder templateBuilder, CurrencyInfo ci, IEnumerable<DBParser> dbs)
+		{
+			foreach (var db in dbs)
+				ProcessDB(templateBuilder, ci, db);
+		}
+
+		private class StrikeInfo
+		{
+			public int Strike;
+			public int PutOISumm;
+			public int CallOISumm;
+			public int CallV;
+			public int PutV;
+			public float CallVPerc;
+			public float PutVPerc;
+		}
+
+		private void ProcessDB(ITemplateBuilder templateBuilder, CurrencyInfo ci, DBParser db)
+		{
+			var dict = new Dictionary<int, StrikeInfo>();
+			var list = new List<StrikeInfo>();
+			var contracts = db.GetSection(ci.CallSection).Contracts;
+			// When both sides share a section, adding it again would count every contract twice.
+			if (ci.PutSection != ci.CallSection)
+				contracts.AddRange(db.GetSection(ci.PutSection).Contracts);
+			var callOI = 0;
+			var putOI = 0;
+			foreach (var c in contracts)
+			{
+				var isCall = c.Name.StartsWith(ci.CallContractName);
+				if (!isCall && !c.Name.StartsWith(ci.PutContractName))
+					continue;
+				foreach (var s in c.Strikes)
+				{
+					StrikeInfo si;
+					if (!dict.ContainsKey(s.StrikeValue))
+					{
+						si = new StrikeInfo { Strike = s.StrikeValue };
+						dict.Add(s.StrikeValue, si);
+						list.Add(si);
+					}
+					else
+						si = dict[s.StrikeValue];
+					if (isCall)
+					{
+						callOI += s.OpenInterest;
+						si.CallOISumm += s.OpenInterest;
+					}
+					else
+					{
+						putOI += s.OpenInterest;
+						si.PutOISumm += s.OpenInterest;
+					}
+				}
+			}
+			list.Sort((s1, s2) => s1.Strike.CompareTo(s2.Strike));
+			var num = list.Count - 1;
+			// An empty list makes num -1 and these lines throw, so at least one matching strike
+			// must exist.
+			list[0].CallV = list[0].CallOISumm;
+			list[num].PutV = list[num].PutOISumm;
+			var output = new StringBuilder();
+			StrikeInfo fromOTC7 = null;
+			StrikeInfo toOTP7 = null;
+			StrikeInfo fromOTC4 = null;
+			StrikeInfo toOTP4 = null;
+			// Starts at 1 because index 0 (calls) and index num (puts) are seeded above; a
+			// single-strike set runs no iterations, leaves the 40%/70% markers null, and the
+			// Strike reads below then throw.
+			for (int i = 1; i <= num; i++)
+			{
+				var ci1 = list[i];
+				var pi1 = list[num - i];
+				ci1.CallV = ci1.CallOISumm + list[i - 1].CallV;
+				// Call share is cumulative from the lowest strike upward; put share is cumulative
+				// from the highest strike downward, so each pass fills one side from opposite
+				// ends.
+				ci1.CallVPerc = (float)ci1.CallV / (float)callOI;
+				// Only the first strike crossing each threshold is kept, e.g. cumulative calls
+				// 30%, 45%, 72% give 40% at the second strike and 70% at the third.
+				if (fromOTC7 == null && ci1.CallVPerc >= 0.7f)
+					fromOTC7 = ci1;
+				if (fromOTC4 == null && ci1.CallVPerc >= 0.4f)
+					fromOTC4 = ci1;
+				pi1.PutV = pi1.PutOISumm + list[num - i + 1].PutV;
+				pi1.PutVPerc = (float)pi1.PutV / (float)putOI;
+				if (toOTP7 == null && pi1.PutVPerc >= 0.7f)
+					toOTP7 = pi1;
+				if (toOTP4 == null && pi1.PutVPerc >= 0.4f)
+					toOTP4 = pi1;
+			}
+			StrikeInfo balanceYellow = null;
+			for (int i = 0; i <= num; i++)
+			{
+				var si = list[i];
+				// Strict greater-than keeps the lowest strike when several are equally balanced.
+				// Seeded endpoints keep a 0 percentage, so they compete with one side at zero.
+				if (balanceYellow == null || Math.Abs(balanceYellow.PutVPerc - balanceYellow.CallVPerc) > Math.Abs(si.PutVPerc - si.CallVPerc))
+					balanceYellow = si;
+				output.Append(si.CallVPerc.ToString("0.00"));
+				output.Append("\t");
+				output.Append(si.CallOISumm);
+				output.Append("\t");
+				output.Append(si.Strike);
+				output.Append("\t");
+				output.Append(si.PutVPerc.ToString("0.00"));
+				output.Append("\t");
+				output.Append(si.PutOISumm);
+				output.AppendLine();
+			}
+			// Strikes are stored as integers; the multiplier scales them back to chart prices.
+			var from70 = (decimal)fromOTC7.Strike * ci.StrikeMultiplier;
+			var from40 = (decimal)fromOTC4.Strike * ci.StrikeMultiplier;
+			var to70 = (decimal)toOTP7.Strike * ci.StrikeMultiplier;
+			var to40 = (decimal)toOTP4.Strike * ci.StrikeMultiplier;
+			var balanceLevel = (decimal)balanceYellow.Strike * ci.StrikeMultiplier;
+			templateBuilder.AddLevel(from70, from70, db.LevelDate, db, 1f, null, null, "K2_TOP1");
+			templateBuilder.AddLevel(from40, from40, db.LevelDate, db, 1f, null, null, "K2_TOP2");
+			templateBuilder.AddLevel(to70, to70, db.LevelDate, db, 1f, null, null, "K2_BOTTOM1");
+			templateBuilder.AddLevel(to40, to40, db.LevelDate, db, 1f, null, null, "K2_BOTTOM2");
+			templateBuilder.AddLevel(balanceLevel, balanceLevel, db.LevelDate, db, 1f, null, null, "K2_BALANCEY");
+		}
+
+		public override void SaveSettings(XmlElement settings)
+		{
+			
+		}
+
+		public override void LoadSettings(XmlElement genSettings)
+		{
+			
+		}
+
+		public override string ToString()
+		{
+			return "Индикатор опционных зон";
+		}
+	}
+}
