@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 
-namespace CMEDB {
+namespace OptL {
     /// <summary>
     /// Per-instrument settings used to find the bulletin sections and contract names, and to scale
     /// strike, premium and forward-point values.
     /// </summary>
-    class CurrencyInfo {
+    public class CurrencyInfo {
         /// <summary>
         /// Filled once by the static constructor and read-only to callers; entries may share
         /// section codes, for example GOLD and SILVER both use 64 and 62.
