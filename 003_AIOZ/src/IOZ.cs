@@ -6,12 +6,18 @@ using OptL;
 
 namespace A_IOZ
 {
-	public class IOZ : LevelsGenerator
+	public class IOZ : LevelsGenerator2
 	{
-		public override void GenerateTemplate(ITemplateBuilder templateBuilder, CurrencyInfo ci, IEnumerable<DBParser> dbs)
+		public override bool WritesTemplate
+		{
+			get { return true; }
+		}
+
+		public override IEnumerable<LevelsGeneratorAdditionalFile> GenerateTemplate(IEnumerable<DBParser> dbs, CurrencyInfo ci, ITemplateBuilder templateBuilder)
 		{
 			foreach (var db in dbs)
 				ProcessDB(templateBuilder, ci, db);
+			return new LevelsGeneratorAdditionalFile[0];
 		}
 
 		private class StrikeInfo
@@ -29,7 +35,7 @@ namespace A_IOZ
 		{
 			var dict = new Dictionary<int, StrikeInfo>();
 			var list = new List<StrikeInfo>();
-			var contracts = db.GetSection(ci.CallSection).Contracts;
+			var contracts = new List<ContractData>(db.GetSection(ci.CallSection).Contracts);
 			// When both sides share a section, adding it again would count every contract twice.
 			if (ci.PutSection != ci.CallSection)
 				contracts.AddRange(db.GetSection(ci.PutSection).Contracts);

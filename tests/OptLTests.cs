@@ -1,0 +1,179 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using A_IOZ;
+using CMEDB;
+using MT4Tools;
+using OptL;
+using Xunit;
+using static Tests.Bulletins;
+
+namespace Tests
+{
+    [Collection("GUI")]
+    public class OptLTests : IDisposable
+    {
+        static readonly DateTime Day1 = new DateTime(2014, 5, 15), Day2 = new DateTime(2014, 5, 16);
+
+        // strike, settlement, volume, open interest, its change
+        static readonly object[][] Calls1 = { new object[] { 1640, "1.50", 10, 10, 10 }, new object[] { 1650, "1.00", 80, 80, 80 }, new object[] { 1660, "0.50", 100, 100, 100 } };
+        static readonly object[][] Puts1 = { new object[] { 1640, "0.20", 50, 50, 50 }, new object[] { 1650, "0.40", 60, 60, 60 }, new object[] { 1660, "1.20", 30, 30, 30 } };
+        static readonly object[][] Calls2 = { new object[] { 1640, "1.60", 0, 10, 0 }, new object[] { 1650, "1.20", 25, 100, 20 }, new object[] { 1660, "0.60", 5, 100, 0 } };
+        static readonly object[][] Puts2 = { new object[] { 1640, "0.10", 0, 50, 0 }, new object[] { 1650, "0.30", 20, 40, -20 }, new object[] { 1660, "1.00", 0, 30, 0 } };
+
+        readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        static byte[] Section(int code, string name, string marker, DateTime date, object[][] strikes)
+        {
+            var opt = OptColumns(code);
+            var lines = new List<string> { marker, "JUN14 FUTURES SETT. 1.6832" };
+            foreach (var s in strikes)
+            {
+                int change = (int)s[4];
+                lines.Add(Row(opt, s[0].ToString(), "----", "----", "----", (string)s[1], (string)s[1], "UNCH", ".50", "----",
+                    s[2].ToString(), s[3] + (change < 0 ? "-" : ""), change == 0 ? "UNCH" : Math.Abs(change).ToString(), "----", "----"));
+            }
+            lines.Add("TOTAL     0 0 0");
+            var header = "PG" + code + " BULLETIN # 91@ " + name + " " + date.ToString("ddd, MMM d, yyyy", CultureInfo.InvariantCulture) + " PG" + code;
+            return Pdf(3.602997f, Page(header, lines.ToArray()));
+        }
+
+        /// <summary>A GBP bulletin archive: calls in section 27, puts in section 28.</summary>
+        string Archive(DateTime date, object[][] calls, object[][] puts)
+        {
+            var path = Path.Combine(dir, "DailyBulletin_pdf_" + date.ToString("yyyyMMdd") + "091.zip");
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                foreach (var entry in new[] {
+                    Tuple.Create("Section27_British_Pound_Call_Options.pdf", Section(27, "BRITISH POUND CALL OPTIONS", "BRIT PND CALL", date, calls)),
+                    Tuple.Create("Section28_British_Pound_Put_Options.pdf", Section(28, "BRITISH POUND PUT OPTIONS", "BRIT PND PUT", date, puts)) })
+                    using (var stream = zip.CreateEntry(entry.Item1).Open())
+                        stream.Write(entry.Item2, 0, entry.Item2.Length);
+            }
+            return path;
+        }
+
+        /// <summary>A main form with both bulletin days loaded for GBP and the given generator.</summary>
+        MainForm Loaded(int generator)
+        {
+            var form = new MainForm();
+            form.InstrumentComboBox.SelectedIndex = 0;
+            form.GeneratorComboBox.SelectedIndex = generator;
+            form.AddBulletins(new[] { Archive(Day2, Calls2, Puts2), Archive(Day1, Calls1, Puts1) });
+            return form;
+        }
+
+        static XmlNodeList Objects(string template)
+        {
+            var document = new XmlDocument();
+            document.Load(new TemplateReader(template));
+            return document.SelectNodes("/chart/window/indicator[name='main']/object");
+        }
+
+        static double Seconds(DateTime date)
+        {
+            return (date - new DateTime(1970, 1, 1)).TotalSeconds;
+        }
+
+        static string Value(XmlNode o, string name)
+        {
+            return o.SelectSingleNode(name).InnerText;
+        }
+
+        [Fact]
+        public void ProcessingFormLoadsBulletinArchives()
+        {
+            var form = new ProcessingForm();
+            form.Start(new[] { Archive(Day1, Calls1, Puts1), Archive(Day2, Calls2, Puts2) }, new[] { CurrencyInfo.AvailableCurrencyInfoList[0] });
+            Assert.Equal(DialogResult.OK, form.ShowDialog());
+
+            var db = form.Result[1];
+            Assert.Equal("DailyBulletin_pdf_20140516091", db.FileName);
+            Assert.Equal(Day2, db.Date);
+            Assert.Equal(new DateTime(2014, 5, 19), db.LevelDate);
+            Assert.Equal("FINAL", db.BulletinType);
+            var calls = db.GetSection(27).Contracts.Single();
+            Assert.Equal("BRIT PND CALL", calls.Name);
+            Assert.Equal(new DateTime(2014, 6, 1), calls.Date);
+            Assert.Equal(new[] { 10, 100, 100 }, calls.Strikes.Select(s => s.OpenInterest));
+            Assert.Equal(new[] { 0, -20, 0 }, db.GetSection(28).Contracts.Single().Strikes.Select(s => s.OpenInterestChange));
+            Assert.Empty(db.GetSection(39).Contracts);
+
+            var sorter = new ItemSorter();
+            var first = new ListViewItem { Tag = form.Result[0] };
+            var second = new ListViewItem { Tag = form.Result[1] };
+            sorter.SortColumn = 1;
+            Assert.True(sorter.Compare(first, second) < 0);
+            sorter.SortColumn = 3;
+            Assert.True(sorter.Compare(second, first) > 0);
+        }
+
+        [Fact]
+        public void IOZWritesZoneLevels()
+        {
+            var form = Loaded(0);
+            var template = Path.Combine(dir, "ioz.tpl");
+            form.WriteTemplate(template);
+
+            var day2 = Objects(template).Cast<XmlNode>().Where(o => Value(o, "time_0") == Seconds(new DateTime(2014, 5, 19)).ToString()).ToList();
+            // K2_TOP1 (70% of calls), K2_TOP2 (40%), K2_BOTTOM1 (70% of puts), K2_BOTTOM2 (40%), K2_BALANCEY
+            Assert.Equal(new[] { "1.660", "1.650", "1.640", "1.650", "1.650" }, day2.Select(o => Value(o, "value_0")));
+            Assert.Equal(new[] { "32768", "3329330", "128", "3937500", "65535" }, day2.Select(o => Value(o, "color")));
+
+            // The put contracts are counted without being added to the call section's own list.
+            Assert.All(form.BulletinListView.Items.Cast<ListViewItem>(), i => Assert.Single(((DBParser)i.Tag).GetSection(27).Contracts));
+        }
+
+        [Fact]
+        public void ClassicGeneratorWritesBarsAveragesAndCsv()
+        {
+            var form = Loaded(1);
+            ((ClassicOptionLevelsGenerator2)form.GeneratorComboBox.SelectedItem).SaveCSV = ClassicOptionLevelStyle.All;
+            var template = Path.Combine(dir, "classic.tpl");
+            form.WriteTemplate(template);
+
+            var start = Seconds(new DateTime(2014, 5, 19));
+            var day2 = Objects(template).Cast<XmlNode>().Where(o => Value(o, "time_0") == start.ToString()).ToList();
+            Func<string, IEnumerable<string>> named = suffix => day2.Where(o => Value(o, "object_name").EndsWith("_" + suffix))
+                .Select(o => Value(o, "color") + " " + Value(o, "value_0") + " " + Math.Round((double.Parse(Value(o, "time_1"), CultureInfo.InvariantCulture) - start) / 60));
+            // Today's open interest dark, yesterday's bright, the longer bar first; 100 is the day's largest.
+            Assert.Equal(new[] { "25600 1.6604 1440", "65280 1.6604 1152" }, named("C1650"));
+            Assert.Equal(new[] { "255 1.6455 864", "139 1.6455 576" }, named("P1650"));
+            Func<string, decimal> level = name => Math.Round(decimal.Parse(Value(day2.Single(o => Value(o, "object_name").EndsWith("_" + name)), "value_0"), CultureInfo.InvariantCulture), 6);
+            Assert.Equal(1.643m, level("PR_DAY_TARGET"));
+            Assert.Equal(1.662333m, level("K2_TOP2"));
+            Assert.Equal(1.655303m, level("K2_BALANCEY"));
+
+            var csv = File.ReadAllLines(Directory.GetFiles(dir, "*.csv").Single());
+            Assert.Contains("190;190;190;;;;;;TOTAL;140;140;140", csv);
+            Assert.Contains("30;210;20;;;;;;TOTAL;20;120;-20", csv);
+        }
+
+        [Fact]
+        public void TemplateWithoutNeededObjectIsRejected()
+        {
+            var path = Path.Combine(dir, "empty.tpl");
+            File.WriteAllLines(path, new[] { "<chart>", "<window>", "<indicator>", "name=main", "</indicator>", "</window>",
+                "<window>", "<indicator>", "name=" + TemplateBuilder.SecondWindowName, "</indicator>", "</window>", "</chart>" });
+            var document = new XmlDocument();
+            document.Load(new TemplateReader(path));
+            var db = new DBParser();
+            new CMEDBParser().Parse(new MemoryStream(Section(27, "BRITISH POUND CALL OPTIONS", "BRIT PND CALL", Day1, Calls1)), db);
+            new CMEDBParser().Parse(new MemoryStream(Section(28, "BRITISH POUND PUT OPTIONS", "BRIT PND PUT", Day1, Puts1)), db);
+            var gbp = CurrencyInfo.AvailableCurrencyInfoList[0];
+
+            var e = Assert.Throws<TemplateNotFound>(() => new IOZ().GenerateTemplate(new[] { db }, gbp, new TemplateBuilder(document, gbp, false)));
+            Assert.Equal("K2_TOP1", e.TemplateName);
+        }
+    }
+}
