@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using A_IOZ;
@@ -33,44 +34,60 @@ namespace Tests
             Directory.Delete(dir, true);
         }
 
-        static byte[] Section(int code, string name, string marker, DateTime date, object[][] strikes)
+        /// <summary>A section with one contract per strike list: JUN14, then SEP14.</summary>
+        static byte[] Section(int code, string name, string marker, DateTime date, params object[][][] contracts)
         {
             var opt = OptColumns(code);
-            var lines = new List<string> { marker, "JUN14 FUTURES SETT. 1.6832" };
-            foreach (var s in strikes)
+            var lines = new List<string> { marker };
+            for (int i = 0; i < contracts.Length; i++)
             {
+              lines.Add(new[] { "JUN14", "SEP14" }[i] + " FUTURES SETT. 1.6832");
+              foreach (var s in contracts[i])
+              {
                 int change = (int)s[4];
                 lines.Add(Row(opt, s[0].ToString(), "----", "----", "----", (string)s[1], (string)s[1], "UNCH", ".50", "----",
                     s[2].ToString(), s[3] + (change < 0 ? "-" : ""), change == 0 ? "UNCH" : Math.Abs(change).ToString(), "----", "----"));
+              }
+              lines.Add("TOTAL     0 0 0");
             }
-            lines.Add("TOTAL     0 0 0");
             var header = "PG" + code + " BULLETIN # 91@ " + name + " " + date.ToString("ddd, MMM d, yyyy", CultureInfo.InvariantCulture) + " PG" + code;
             return Pdf(3.602997f, Page(header, lines.ToArray()));
         }
 
-        /// <summary>A GBP bulletin archive: calls in section 27, puts in section 28.</summary>
-        string Archive(DateTime date, object[][] calls, object[][] puts)
+        /// <summary>A bulletin archive of the given section files.</summary>
+        string Archive(DateTime date, params Tuple<string, byte[]>[] sections)
         {
             var path = Path.Combine(dir, "DailyBulletin_pdf_" + date.ToString("yyyyMMdd") + "091.zip");
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
-                foreach (var entry in new[] {
-                    Tuple.Create("Section27_British_Pound_Call_Options.pdf", Section(27, "BRITISH POUND CALL OPTIONS", "BRIT PND CALL", date, calls)),
-                    Tuple.Create("Section28_British_Pound_Put_Options.pdf", Section(28, "BRITISH POUND PUT OPTIONS", "BRIT PND PUT", date, puts)) })
+                foreach (var entry in sections)
                     using (var stream = zip.CreateEntry(entry.Item1).Open())
                         stream.Write(entry.Item2, 0, entry.Item2.Length);
             }
             return path;
         }
 
-        /// <summary>A main form with both bulletin days loaded for GBP and the given generator.</summary>
-        MainForm Loaded(int generator)
+        /// <summary>A GBP bulletin archive: calls in section 27, puts in section 28.</summary>
+        string Archive(DateTime date, object[][] calls, object[][] puts)
+        {
+            return Archive(date,
+                Tuple.Create("Section27_British_Pound_Call_Options.pdf", Section(27, "BRITISH POUND CALL OPTIONS", "BRIT PND CALL", date, calls)),
+                Tuple.Create("Section28_British_Pound_Put_Options.pdf", Section(28, "BRITISH POUND PUT OPTIONS", "BRIT PND PUT", date, puts)));
+        }
+
+        /// <summary>A main form for the instrument and generator, with the archives loaded.</summary>
+        static MainForm Loaded(int instrument, int generator, params string[] archives)
         {
             var form = new MainForm();
-            form.InstrumentComboBox.SelectedIndex = 0;
+            form.InstrumentComboBox.SelectedIndex = instrument;
             form.GeneratorComboBox.SelectedIndex = generator;
-            form.AddBulletins(new[] { Archive(Day2, Calls2, Puts2), Archive(Day1, Calls1, Puts1) });
+            form.AddBulletins(archives);
             return form;
+        }
+
+        MainForm Loaded(int generator)
+        {
+            return Loaded(0, generator, Archive(Day2, Calls2, Puts2), Archive(Day1, Calls1, Puts1));
         }
 
         static XmlNodeList Objects(string template)
@@ -174,6 +191,69 @@ namespace Tests
 
             var e = Assert.Throws<TemplateNotFound>(() => new IOZ().GenerateTemplate(new[] { db }, gbp, new TemplateBuilder(document, gbp, false)));
             Assert.Equal("K2_TOP1", e.TemplateName);
+        }
+    
+        static void EditLabel(MainForm form, DateTime date, string text)
+        {
+            var row = form.BulletinListView.Items.Cast<ListViewItem>().Single(i => ((DBParser)i.Tag).Date == date);
+            typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(form.BulletinListView, new object[] { new LabelEditEventArgs(row.Index, text) });
+            Assert.Equal(row.Text, ((DBParser)row.Tag).ForwardPoints["CAD"].ToString());
+        }
+
+        [Fact]
+        public void SpotTemplateInvertsReversePairAndSubtractsForwardPoints()
+        {
+            var form = Loaded(2, 0,
+                Archive(Day1, Tuple.Create("Section29_Canadian_Dollar_Call_Options.pdf", Section(29, "CANADIAN DOLLAR CALL OPTIONS", "CANADA DLR CALL", Day1, Calls1)),
+                    Tuple.Create("Section30_Canadian_Dollar_Put_Options.pdf", Section(30, "CANADIAN DOLLAR PUT OPTIONS", "CANADA DLR PUT", Day1, Puts1))),
+                Archive(Day2, Tuple.Create("Section29_Canadian_Dollar_Call_Options.pdf", Section(29, "CANADIAN DOLLAR CALL OPTIONS", "CANADA DLR CALL", Day2, Calls2)),
+                    Tuple.Create("Section30_Canadian_Dollar_Put_Options.pdf", Section(30, "CANADIAN DOLLAR PUT OPTIONS", "CANADA DLR PUT", Day2, Puts2))));
+            EditLabel(form, Day1, "3");
+            EditLabel(form, Day1, "");
+            EditLabel(form, Day2, "12.5");
+            EditLabel(form, Day2, "abc");
+            form.SpotCheckBox.Checked = true;
+            var template = Path.Combine(dir, "spot.tpl");
+            form.WriteTemplate(template);
+
+            // K2_TOP1 is strike 1660 on both days: 1 / 1.660, less 12.5 points of 0.0001 on day 2.
+            var top1 = Objects(template).Cast<XmlNode>().Where(o => Value(o, "color") == "32768")
+                .Select(o => Math.Round(decimal.Parse(Value(o, "value_0"), CultureInfo.InvariantCulture), 6));
+            Assert.Equal(new[] { 0.602410m, 0.601160m }, top1);
+        }
+
+        [Fact]
+        public void SettingsAreKeptBetweenRuns()
+        {
+            MainForm.SettingsPath = Path.Combine(dir, "OptL", "Settings.xml");
+            var form = new MainForm();
+            var generator = (ClassicOptionLevelsGenerator2)form.GeneratorComboBox.Items[1];
+            generator.SaveCSV = ClassicOptionLevelStyle.OnlyLast;
+            generator.ContractN = "SEP14";
+            form.Show();
+            form.Close();
+
+            generator = (ClassicOptionLevelsGenerator2)new MainForm().GeneratorComboBox.Items[1];
+            Assert.Equal(ClassicOptionLevelStyle.OnlyLast, generator.SaveCSV);
+            Assert.Equal("SEP14", generator.ContractN);
+        }
+
+        [Fact]
+        public void ContractGivenAsMonthPicksThatExpiration()
+        {
+            var form = Loaded(0, 1, Archive(Day1,
+                Tuple.Create("Section27_British_Pound_Call_Options.pdf", Section(27, "BRITISH POUND CALL OPTIONS", "BRIT PND CALL", Day1, Calls1, Calls2)),
+                Tuple.Create("Section28_British_Pound_Put_Options.pdf", Section(28, "BRITISH POUND PUT OPTIONS", "BRIT PND PUT", Day1, Puts1, Puts2))));
+            var generator = (ClassicOptionLevelsGenerator2)form.GeneratorComboBox.SelectedItem;
+            generator.ContractN = "SEP14";
+            var template = Path.Combine(dir, "sep.tpl");
+            form.WriteTemplate(template);
+
+            // The SEP14 strikes are Calls2 and Puts2 on their own: C1650 is 1.650 + 1.20 * 0.01.
+            var c1650 = Objects(template).Cast<XmlNode>().Where(o => Value(o, "object_name").EndsWith("_C1650")).Select(o => Value(o, "value_0"));
+            Assert.Equal(new[] { "1.6620", "1.6620" }, c1650);
+            Assert.Throws<Exception>(() => generator.ContractN = "SOON");
         }
     }
 }

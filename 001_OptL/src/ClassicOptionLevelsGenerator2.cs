@@ -384,7 +384,7 @@ namespace OptL
         {
             // A number takes precedence. A date is shown as, for example, NOV13.
             get { return forContractNumber.HasValue ? forContractNumber.ToString() : forContractDate.HasValue ? forContractDate.Value.ToString("MMMyy", dateFormat).ToUpper() : "???"; }
-            private set
+            set
             {
                 int n;
                 if (int.TryParse(value, out n))

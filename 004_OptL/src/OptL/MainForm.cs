@@ -4,6 +4,7 @@ namespace OptL
     using MT4Tools;
     using System;
     using System.ComponentModel;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Windows.Forms;
@@ -13,6 +14,9 @@ namespace OptL
     {
         /// <summary>The MT4 template shipped beside the program.</summary>
         internal static string TemplatePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates", "OptL.tpl");
+
+        /// <summary>The generators' settings, kept from one run to the next.</summary>
+        internal static string SettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "OptL", "Settings.xml");
 
         private IContainer components = null;
         private ItemSorter itemSorter = new ItemSorter();
@@ -29,6 +33,7 @@ namespace OptL
         internal ComboBox GeneratorComboBox;
         private PropertyGrid SettingsGrid;
         private Button TemplateButton;
+        internal CheckBox SpotCheckBox;
 
         public MainForm()
         {
@@ -38,6 +43,17 @@ namespace OptL
             this.GeneratorComboBox.Items.AddRange(new object[] { new IOZ(), new ClassicOptionLevelsGenerator2() });
             this.GeneratorComboBox.SelectedIndex = 0;
             this.BulletinListView.ListViewItemSorter = this.itemSorter;
+            if (File.Exists(SettingsPath))
+            {
+                XmlDocument settings = new XmlDocument();
+                settings.Load(SettingsPath);
+                foreach (LevelsGenerator2 generator in this.GeneratorComboBox.Items)
+                {
+                    XmlElement element = settings.DocumentElement[generator.GetType().Name];
+                    if (element != null)
+                        generator.LoadSettings(element);
+                }
+            }
         }
 
         private CurrencyInfo Instrument
@@ -77,7 +93,7 @@ namespace OptL
         {
             XmlDocument document = new XmlDocument();
             document.Load(new TemplateReader(TemplatePath));
-            TemplateBuilder builder = new TemplateBuilder(document, this.Instrument, false);
+            TemplateBuilder builder = new TemplateBuilder(document, this.Instrument, this.SpotCheckBox.Checked);
             var dbs = this.BulletinListView.Items.Cast<ListViewItem>().Select(i => (DBParser)i.Tag).ToList();
             foreach (LevelsGeneratorAdditionalFile file in this.Generator.GenerateTemplate(dbs, this.Instrument, builder))
                 File.WriteAllBytes(Path.Combine(Path.GetDirectoryName(path), file.Name), file.Data);
@@ -125,6 +141,35 @@ namespace OptL
             this.SettingsGrid.SelectedObject = this.Generator;
         }
 
+        /// <summary>
+        /// Column 0 holds the bulletin's forward points for the chosen instrument: an empty text
+        /// clears them, a text that is not a number is refused.
+        /// </summary>
+        private void BulletinListView_AfterLabelEdit(object sender, LabelEditEventArgs e)
+        {
+            if (e.Label == null)
+                return;
+            ListViewItem item = this.BulletinListView.Items[e.Item];
+            DBParser db = (DBParser)item.Tag;
+            decimal value;
+            if (e.Label.Trim().Length == 0)
+                db.ForwardPoints[this.Instrument.ForexName] = null;
+            else if (decimal.TryParse(e.Label, out value))
+                db.ForwardPoints[this.Instrument.ForexName] = value;
+            e.CancelEdit = true;
+            item.Text = db.ForwardPoints[this.Instrument.ForexName].ToString();
+        }
+
+        private void MainForm_FormClosed(object sender, FormClosedEventArgs e)
+        {
+            XmlDocument settings = new XmlDocument();
+            settings.AppendChild(settings.CreateElement("Settings"));
+            foreach (LevelsGenerator2 generator in this.GeneratorComboBox.Items)
+                generator.SaveSettings((XmlElement)settings.DocumentElement.AppendChild(settings.CreateElement(generator.GetType().Name)));
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsPath));
+            settings.Save(SettingsPath);
+        }
+
         private void BulletinListView_ColumnClick(object sender, ColumnClickEventArgs e)
         {
             this.itemSorter.SortColumn = e.Column;
@@ -155,6 +200,7 @@ namespace OptL
             this.GeneratorComboBox = new System.Windows.Forms.ComboBox();
             this.SettingsGrid = new System.Windows.Forms.PropertyGrid();
             this.TemplateButton = new System.Windows.Forms.Button();
+            this.SpotCheckBox = new System.Windows.Forms.CheckBox();
             this.SuspendLayout();
             // 
             // InstrumentLabel
@@ -193,12 +239,14 @@ namespace OptL
             this.DateColumn,
             this.TypeColumn});
             this.BulletinListView.FullRowSelect = true;
+            this.BulletinListView.LabelEdit = true;
             this.BulletinListView.Location = new System.Drawing.Point(12, 39);
             this.BulletinListView.Name = "BulletinListView";
             this.BulletinListView.Size = new System.Drawing.Size(560, 250);
             this.BulletinListView.TabIndex = 3;
             this.BulletinListView.UseCompatibleStateImageBehavior = false;
             this.BulletinListView.View = System.Windows.Forms.View.Details;
+            this.BulletinListView.AfterLabelEdit += new System.Windows.Forms.LabelEditEventHandler(this.BulletinListView_AfterLabelEdit);
             this.BulletinListView.ColumnClick += new System.Windows.Forms.ColumnClickEventHandler(this.BulletinListView_ColumnClick);
             // 
             // ForwardPointsColumn
@@ -260,6 +308,15 @@ namespace OptL
             this.TemplateButton.UseVisualStyleBackColor = true;
             this.TemplateButton.Click += new System.EventHandler(this.TemplateButton_Click);
             // 
+            // SpotCheckBox
+            // 
+            this.SpotCheckBox.Location = new System.Drawing.Point(316, 484);
+            this.SpotCheckBox.Name = "SpotCheckBox";
+            this.SpotCheckBox.Size = new System.Drawing.Size(100, 17);
+            this.SpotCheckBox.TabIndex = 8;
+            this.SpotCheckBox.Text = "Спот";
+            this.SpotCheckBox.UseVisualStyleBackColor = true;
+            // 
             // MainForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -272,12 +329,14 @@ namespace OptL
             this.Controls.Add(this.GeneratorLabel);
             this.Controls.Add(this.GeneratorComboBox);
             this.Controls.Add(this.SettingsGrid);
+            this.Controls.Add(this.SpotCheckBox);
             this.Controls.Add(this.TemplateButton);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "MainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Опционные уровни";
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.MainForm_FormClosed);
             this.ResumeLayout(false);
 
         }
