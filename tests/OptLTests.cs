@@ -255,5 +255,17 @@ namespace Tests
             Assert.Equal(new[] { "1.6620", "1.6620" }, c1650);
             Assert.Throws<Exception>(() => generator.ContractN = "SOON");
         }
+    
+        [Fact]
+        public void SwissFrancArchiveGivesLevels()
+        {
+            var form = Loaded(5, 0, Archive(Day1,
+                Tuple.Create("Section35_Swiss_Franc_Call_Options.pdf", Section(35, "SWISS FRANC CALL OPTIONS", "SWISS FRNC CALL", Day1, Calls1)),
+                Tuple.Create("Section36_Swiss_Franc_Put_Options.pdf", Section(36, "SWISS FRANC PUT OPTIONS", "SWISS FRNC PUT", Day1, Puts1))));
+            var template = Path.Combine(dir, "chf.tpl");
+            form.WriteTemplate(template);
+
+            Assert.Equal(new[] { "1.660", "1.650", "1.640", "1.650", "1.650" }, Objects(template).Cast<XmlNode>().Select(o => Value(o, "value_0")));
+        }
     }
 }
