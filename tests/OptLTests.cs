@@ -14,6 +14,8 @@ using OptL;
 using Xunit;
 using static Tests.Bulletins;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     [Collection("GUI")]
@@ -111,7 +113,8 @@ namespace Tests
         public void ProcessingFormLoadsBulletinArchives()
         {
             var form = new ProcessingForm();
-            form.Start(new[] { Archive(Day1, Calls1, Puts1), Archive(Day2, Calls2, Puts2) }, new[] { CurrencyInfo.AvailableCurrencyInfoList[0] });
+            var day1 = Archive(Day1, Calls1, Puts1);
+            form.Start(new[] { day1, Archive(Day2, Calls2, Puts2) }, new[] { CurrencyInfo.AvailableCurrencyInfoList[0] });
             Assert.Equal(DialogResult.OK, form.ShowDialog());
 
             var db = form.Result[1];
@@ -133,6 +136,31 @@ namespace Tests
             Assert.True(sorter.Compare(first, second) < 0);
             sorter.SortColumn = 3;
             Assert.True(sorter.Compare(second, first) > 0);
+
+            // Cancelled: the loaded bulletins are thrown away.
+            form = new ProcessingForm();
+            form.Start(new[] { day1 }, new[] { CurrencyInfo.AvailableCurrencyInfoList[0] });
+            typeof(ProcessingForm).GetMethod("CancelButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            Assert.Equal(DialogResult.Cancel, form.ShowDialog());
+            Assert.Null(form.Result);
+        }
+
+        [Fact]
+        public void LibraryCallsReadWhatTheyWrite()
+        {
+            var strike = new Strike { StrikeValue = 1650, SettPrice = 1.32m, Delta = 0.52m, VolumeTradesCleared = 10, PntVolume = 2, OpenInterest = 100, OpenInterestChange = -5, ContractHight = 2.1m, ContractLow = 0.8m };
+            var xml = new StringWriter();
+            using (var writer = XmlWriter.Create(xml))
+                strike.WriteXML(writer);
+            var reader = XmlReader.Create(new StringReader(xml.ToString()));
+            reader.MoveToContent();
+            var back = Strike.ReadXML(reader, "BRIT PND CALL", new DateTime(2014, 6, 1));
+            Assert.Equal(strike.ToString().Replace("\"\"", "\"BRIT PND CALL\"").Replace("\"1\";\"1\"", "\"6\";\"2014\""), back.ToString());
+
+            var volumes = LevelVolumes.Parse("2014-05-15;1.6832;120;extra");
+            Assert.Equal(new DateTime(2014, 5, 15), volumes.Date);
+            Assert.Equal(1.6832m, volumes.Price);
+            Assert.Equal(120, volumes.Volume);
         }
 
         [Fact]
