@@ -10,6 +10,7 @@ namespace iTextSharp.text.pdf
     public class PdfReader
     {
         readonly PdfDocument document;
+        readonly Dictionary<int, PdfDictionary> pages = new Dictionary<int, PdfDictionary>();
 
         /// <summary>Reads the stream to its end and leaves it open, so a caller can go on reading the next zip entry.</summary>
         public PdfReader(Stream source)
@@ -26,11 +27,15 @@ namespace iTextSharp.text.pdf
 
         public int NumberOfPages { get { return document.NumberOfPages; } }
 
-        /// <summary>The page dictionary of page n, counted from 1.</summary>
+        /// <summary>The page dictionary of page n, counted from 1; PdfPig reads each page once.</summary>
         public PdfDictionary GetPageN(int n)
         {
-            var page = new PdfDictionary(document.GetPage(n));
-            page.Put(PdfName.RESOURCES, new PdfDictionary(page.Page));
+            PdfDictionary page;
+            if (!pages.TryGetValue(n, out page))
+            {
+                pages.Add(n, page = new PdfDictionary(document.GetPage(n)));
+                page.Put(PdfName.RESOURCES, new PdfDictionary(page.Page));
+            }
             return page;
         }
     }
