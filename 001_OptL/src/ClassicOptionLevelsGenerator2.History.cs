@@ -143,7 +143,7 @@ namespace OptL
                     strike.OpenInterest,
                     strike.OpenInterestChange,
                     strike.SettPrice,
-                    si == null ? "----" : (si.OpenInterest > 0 ? si.settPriceWeighted / si.OpenInterest : strike.SettPrice).ToString(),
+                    si == null ? "----" : (si.OpenInterest > 0 ? si.settPriceWeighted / si.OpenInterest : strike.SettPrice).ToString(".00"),
                     si == null ? "----" : si.Ask.ToString(),
                     si == null ? "----" : si.Bid.ToString(),
                     strike.Delta);

@@ -243,7 +243,8 @@ namespace OptL
                     List<DateTime> allDates = new List<DateTime>();
 
                     foreach (ContractData cd in callContracts)
-                        allDates.Add(cd.Date);
+                        if (!allDates.Contains(cd.Date))
+                            allDates.Add(cd.Date);
                     foreach (ContractData cd in putContracts)
                         if (!allDates.Contains(cd.Date))
                             allDates.Add(cd.Date);
@@ -398,7 +399,7 @@ namespace OptL
                     // "01" is put in front so that a month-year entry such as NOV13 can be parsed
                     // as the first day of that month. A plain number is always read as a contract
                     // number first.
-                    if (DateTime.TryParse("01" + value, out d))
+                    if (DateTime.TryParse("01" + value, dateFormat, DateTimeStyles.None, out d))
                     {
                         forContractNumber = null;
                         forContractDate = d;
