@@ -29,13 +29,10 @@ namespace Tests
             return builder.Build();
         }
 
-        /// <summary>
-        /// A page: FINAL, the header, the body, the footer and one more line, since the parser
-        /// never reads a page's last line.
-        /// </summary>
+        /// <summary>A page: FINAL, the header, the body and the footer as its last line.</summary>
         public static string[] Page(string header, params string[] body)
         {
-            return new[] { "FINAL", header }.Concat(body).Concat(new[] { Footer, "END" }).ToArray();
+            return new[] { "FINAL", header }.Concat(body).Concat(new[] { Footer }).ToArray();
         }
 
         /// <summary>Each value written from the column that the ruler gives it.</summary>

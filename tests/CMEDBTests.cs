@@ -112,6 +112,21 @@ namespace Tests
         }
 
         [Fact]
+        public void WeeklySeriesStartOptionBlocks()
+        {
+            var csv = Csv(new CMEDBParser(), 3.602997f, Page(Header(29, "CANADIAN DOLLAR CALL OPTIONS"),
+                "WKCD-01A-C       Weekly Canadian Dollar Call C",
+                "JUN14",
+                Row(OptColumns(29), "9100", "----", "----", "----", "0.50", "0.50", "UNCH", ".48", "----", "9", "25", "UNCH", "----", "----"),
+                "TOTAL     9 25 0"));
+            Assert.Contains("\"WKCD-01A-C Weekly Canadian Dollar Call C\";\"6\";\"2014\";9100;0;0;0;0;0.50;0;0.50;0;0.48;0;9;25;0;0;0;", csv);
+
+            foreach (var weekly in new[] { "38 WKAD-01A-P      Weekly Australian Dollar Option P", "30 WKCD-01A-P       Weekly Canadian Dollar Put P",
+                "33 WKJY-01A-C       Weekly Japanese Yen Call C", "34 WKJY-01A-P       Weekly Japanese Yen Put P", "39 WKEC-01A-C      Weekly Cme$Euro Fx C" })
+                Assert.True(CMEDBParser.supportedFormats.Single(f => f.SectionCode == int.Parse(weekly.Substring(0, 2))).IsStartOptMarker(weekly.Substring(3)), weekly);
+        }
+
+        [Fact]
         public void GoldFuturesTotalHasNoRthVolume()
         {
             var csv = Csv(new CMEDBParser(), 3.902893f, Page(Header(62, "METAL FUTURES PRODUCTS").Replace("OPTIONS", "FUTURES PRODUCTS"),
@@ -132,11 +147,16 @@ namespace Tests
                 "BRIT PND PUT",
                 "JUN14 FUTURES SETT. 1.6832",
                 Row(opt, "1650", "----", "----", "----", "1.32", "1.32", ".05", "-.48", "----", "10", "ABC", "5", "----", "----"),
-                "TOTAL     10 0 0");
+                Row(opt, "1660", "----", "----", "----", "1.00", "1.00", ".05", "-.40", "----", "----", "----", "----", "----", "----"),
+                "TOTAL     10 0 0",
+                "N/A");
             var parser = new CMEDBParser();
             var csv = Csv(parser, 3.602997f, page(91));
             Assert.Contains(csv, l => l.StartsWith("PARSE ERROR;") && l.Contains("1650"));
             Assert.Equal(1, parser.LineParseErrorCount);
+            // Dashes stand for no open interest; a short line after the total is a stop line.
+            Assert.Contains("\"BRIT PND PUT\";\"6\";\"2014\";1660;0;0;0;0;1.00;0;1.00;0.05;-0.40;0;0;0;0;0;0;", csv);
+            Assert.Contains("STOPPED ON N/A", csv);
 
             Assert.Throws<Exception>(() => Csv(parser, 3.602997f, page(91), page(92)));
 

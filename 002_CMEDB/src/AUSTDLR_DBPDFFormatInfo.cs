@@ -21,7 +21,7 @@ namespace CMEDB
             if (res) return res;
 
             //WKAD-01A-C      Weekly Australian Dollar Option C
-            res = Regex.IsMatch(l, "^WKAD-[0-9][A-Z]-[CP]$");
+            res = Regex.IsMatch(l, "^WKAD-[0-9]{1,2}[A-Z]-[CP]");
             return res;
         }
 

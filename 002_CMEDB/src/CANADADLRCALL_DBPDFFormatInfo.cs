@@ -21,7 +21,7 @@ namespace CMEDB
             if (res) return res;
 
             //WKCD-01A-C       Weekly Canadian Dollar Call C
-            res = Regex.IsMatch(l, "^WKCD-[0-9][A-Z]-C$");
+            res = Regex.IsMatch(l, "^WKCD-[0-9]{1,2}[A-Z]-C");
             return res;
         }
 

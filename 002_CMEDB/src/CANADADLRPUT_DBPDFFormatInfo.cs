@@ -21,7 +21,7 @@ namespace CMEDB
             if (res) return res;
 
             //WKCD-01A-P       Weekly Canadian Dollar Put P
-            res = Regex.IsMatch(l, "^WKCD-[0-9][A-Z]-P$");
+            res = Regex.IsMatch(l, "^WKCD-[0-9]{1,2}[A-Z]-P");
             return res;
         }
 

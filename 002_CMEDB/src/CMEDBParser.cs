@@ -57,7 +57,14 @@ namespace CMEDB
         public void Parse(string srcPath, ICMEDBParserListener parserListener)
         {
             PdfReader reader = new PdfReader(srcPath);
-            ParseInternal(reader, srcPath, parserListener);
+            try
+            {
+                ParseInternal(reader, srcPath, parserListener);
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
 
         /// <summary>
@@ -397,11 +404,11 @@ namespace CMEDB
                 else if (waitOptCodeLine)
                 {
                     // The first three characters are the month and the next two the year, for
-                    // example "MAR25". Substring throws if the trimmed line is shorter than five
-                    // characters.
+                    // example "MAR25". A shorter line is padded with spaces, so it is no contract
+                    // code.
                     waitOptCodeLine = false;
-                    string f_month = tr.Substring(0, 3);
-                    string f_year = tr.Substring(3, 2);
+                    string f_month = tr.PadRight(5).Substring(0, 3);
+                    string f_year = tr.PadRight(5).Substring(3, 2);
                     if ((Array.IndexOf(Program.DBMonth, f_month) != -1)
                             && (Char.IsDigit(f_year[0]) && Char.IsDigit(f_year[1])))
                     {

@@ -32,8 +32,7 @@ namespace CMEDB {
         }
         /// <summary>
         /// Returns the page as plain lines with chunks joined directly, with no column spacing; the
-        /// chunks still in the buffer after the loop are never appended, so the last line is left
-        /// out.
+        /// chunks still in the buffer after the loop make the last line.
         /// </summary>
         public string GetResultantText() {
             if (!IsLocationalResultSorted) {
@@ -55,6 +54,7 @@ namespace CMEDB {
                 buffer.Add(chunk);
                 lastChunk = chunk;
             }
+            sb.AppendLine(String.Join("", buffer.ConvertAll(c => c.text).ToArray()));
             string sss = sb.ToString();
             return sss;
         }
@@ -90,7 +90,7 @@ namespace CMEDB {
                         ProcessLine(buffer, sb, formatInfo.CharSpacing);
                         buffer.Clear();
                         // The line break is appended only when a new line starts, so the final
-                        // buffered line is never passed to ProcessLine.
+                        // buffered line is passed to ProcessLine after the loop.
                         sb.AppendLine();
                         currLine++;
                     }
@@ -98,6 +98,7 @@ namespace CMEDB {
                 buffer.Add(chunk);
                 lastChunk = chunk;
             }
+            ProcessLine(buffer, sb, formatInfo.CharSpacing);
 
             return sb.ToString();
         }
@@ -180,10 +181,6 @@ namespace CMEDB {
             if (!stats.ContainsKey(width)) stats.Add(width, 0);
             ++stats[width];
 
-            // This block repeats the one above, so every width is counted twice.
-            if (!stats.ContainsKey(width)) stats.Add(width, 0);
-            ++stats[width];
-
             TextChunk chunk = new TextChunk(renderInfo.GetText(), baseline.GetStartPoint(), baseline.GetEndPoint(), width);
             locationalResult.Add(chunk);
         }
@@ -256,8 +253,7 @@ namespace CMEDB {
 
             /// <summary>
             /// Orders by direction, then by line, then left to right. Because of the 2.5 tolerance,
-            /// this order is not strictly transitive across chained near-equal lines, and it never
-            /// returns 0 for two distinct chunks.
+            /// this order is not strictly transitive across chained near-equal lines.
             /// </summary>
             public int CompareTo(TextChunk rhs) {
                 if (this == rhs) return 0;
@@ -269,7 +265,7 @@ namespace CMEDB {
                 rslt = CompareFloats(distPerpendicular, rhs.distPerpendicular, 2.5f);
                 if (rslt != 0) return rslt;
 
-                rslt = distParallelStart < rhs.distParallelStart ? -1 : 1;
+                rslt = distParallelStart.CompareTo(rhs.distParallelStart);
                 return rslt;
             }
 

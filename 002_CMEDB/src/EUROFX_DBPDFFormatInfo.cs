@@ -21,9 +21,9 @@ namespace CMEDB
             if (res) return res;
 
 
-            // Weekly series also start a block, for example "WKEC-1A-C" once spaces are gone; the
-            // suffix C or P allows calls and puts, and only one digit is accepted.
-            res = Regex.IsMatch(l, "^WKEC-[0-9][A-Z]-[CP]$");
+            // Weekly series also start a block, for example "WKEC-1A-C" or "WKEC-01A-C" once spaces
+            // are gone; the suffix C or P allows calls and puts, and the series name may follow.
+            res = Regex.IsMatch(l, "^WKEC-[0-9]{1,2}[A-Z]-[CP]");
             return res;
         }
 

@@ -21,7 +21,7 @@ namespace CMEDB
             if (res) return res;
 
             //WKJY-01A-C       Weekly Japanese Yen Call C
-            res = Regex.IsMatch(l, "^WKJY-[0-9][A-Z]-C$");
+            res = Regex.IsMatch(l, "^WKJY-[0-9]{1,2}[A-Z]-C");
             return res;
         }
 

@@ -20,7 +20,7 @@ namespace CMEDB
             if (res) return res;
 
             //WKJY-01A-P       Weekly Japanese Yen Put P
-            res = Regex.IsMatch(l, "^WKJY-[0-9][A-Z]-P$");
+            res = Regex.IsMatch(l, "^WKJY-[0-9]{1,2}[A-Z]-P");
             return res;
         }
 

@@ -258,7 +258,7 @@ namespace CMEDB
 
             strt.OpenInterest = (OpenInterestText == "----") ? 0 : int.Parse(OpenInterestText.TrimEnd(new[] { '+', '-' }));
 
-            if (OpenInterestChangeText == "UNCH")
+            if (OpenInterestChangeText == "UNCH" || OpenInterestChangeText == "----")
                 strt.OpenInterestChange = 0;
             else 
             if (OpenInterestText.EndsWith("-"))

@@ -27,6 +27,11 @@ namespace iTextSharp.text.pdf
 
         public int NumberOfPages { get { return document.NumberOfPages; } }
 
+        public void Close()
+        {
+            document.Dispose();
+        }
+
         /// <summary>The page dictionary of page n, counted from 1; PdfPig reads each page once.</summary>
         public PdfDictionary GetPageN(int n)
         {
