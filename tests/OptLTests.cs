@@ -143,6 +143,15 @@ namespace Tests
             typeof(ProcessingForm).GetMethod("CancelButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
             Assert.Equal(DialogResult.Cancel, form.ShowDialog());
             Assert.Null(form.Result);
+
+            // A failed load shows its error and closes the form.
+            form = new ProcessingForm();
+            form.Start(new[] { Write(dir, "DB.zip", File.ReadAllBytes(day1)) }, new[] { CurrencyInfo.AvailableCurrencyInfoList[0] });
+            var timer = new Timer { Interval = 200, Enabled = true };
+            timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != form).ToList().ForEach(f => f.Close());
+            Assert.Equal(DialogResult.Abort, form.ShowDialog());
+            timer.Dispose();
+            Assert.Null(form.Result);
         }
 
         [Fact]
@@ -194,6 +203,7 @@ namespace Tests
             // Today's open interest dark, yesterday's bright, the longer bar first; 100 is the day's largest.
             Assert.Equal(new[] { "25600 1.6604 1440", "65280 1.6604 1152" }, named("C1650"));
             Assert.Equal(new[] { "255 1.6455 864", "139 1.6455 576" }, named("P1650"));
+            Assert.All(day2, o => long.Parse(Value(o, "time_1")));
             Func<string, decimal> level = name => Math.Round(decimal.Parse(Value(day2.Single(o => Value(o, "object_name").EndsWith("_" + name)), "value_0"), CultureInfo.InvariantCulture), 6);
             Assert.Equal(1.643m, level("PR_DAY_TARGET"));
             Assert.Equal(1.662333m, level("K2_TOP2"));

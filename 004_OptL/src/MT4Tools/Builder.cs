@@ -112,8 +112,8 @@ namespace MT4Tools
 
         public static void SetNodeTime(XmlNode xmlNode, DateTime date)
         {
-            // Times are stored as seconds since 1970-01-01.
-            xmlNode.InnerText = date.Subtract(_baseDate).TotalSeconds.ToString();
+            // Times are stored as whole seconds since 1970-01-01.
+            xmlNode.InnerText = date.Subtract(_baseDate).TotalSeconds.ToString("0");
         }
 
         public static DateTime? GetNodeTime(XmlNode timeNode)

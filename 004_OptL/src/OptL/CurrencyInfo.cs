@@ -326,14 +326,12 @@ namespace OptL {
                isReverse: false,
                FuturesPrecision: 2
                ));
-            // futuresName is the same as Corn's, "CORN FUTURES", so a lookup by futures name
-            // cannot tell these two entries apart.
             AvailableCurrencyInfoList.Add(new CurrencyInfo(
                 forexName: "SOYBEAN",
                 FuturesTicker: "ZS",
                 callContractName: "SOYBEAN CALL",
                 putContractName: "SOYBEAN PUT",
-                futuresName: "CORN FUTURES",
+                futuresName: "SOYBEAN FUTURES",
                 callSection: 57,
                 putSection: 57,
                 futSection: 57,

@@ -95,6 +95,11 @@ namespace OptL
         {
             if (e.Cancelled)
                 this.DialogResult = DialogResult.Cancel;
+            else if (e.Error != null)
+            {
+                MessageBox.Show(this, e.Error.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                this.DialogResult = DialogResult.Abort;
+            }
             else
             {
                 this.DialogResult = DialogResult.OK;
