@@ -92,6 +92,15 @@ namespace Tests
             return Loaded(0, generator, Archive(Day2, Calls2, Puts2), Archive(Day1, Calls1, Puts1));
         }
 
+        /// <summary>A GBP bulletin parsed straight from its two sections.</summary>
+        static DBParser Bulletin(DateTime date, object[][] calls, object[][] puts)
+        {
+            var db = new DBParser();
+            new CMEDBParser().Parse(new MemoryStream(Section(27, "BRITISH POUND CALL OPTIONS", "BRIT PND CALL", date, calls)), db);
+            new CMEDBParser().Parse(new MemoryStream(Section(28, "BRITISH POUND PUT OPTIONS", "BRIT PND PUT", date, puts)), db);
+            return db;
+        }
+
         static XmlNodeList Objects(string template)
         {
             var document = new XmlDocument();
@@ -186,6 +195,17 @@ namespace Tests
 
             // The put contracts are counted without being added to the call section's own list.
             Assert.All(form.BulletinListView.Items.Cast<ListViewItem>(), i => Assert.Single(((DBParser)i.Tag).GetSection(27).Contracts));
+
+            // The lowest strike alone holds 80% of the calls; a day with no put interest and one
+            // with no contracts give no zones.
+            var gbp = CurrencyInfo.AvailableCurrencyInfoList[0];
+            var document = new XmlDocument();
+            document.Load(new TemplateReader(MainForm.TemplatePath));
+            var lowCalls = new[] { new object[] { 1640, "1.50", 0, 80, 0 }, new object[] { 1650, "1.00", 0, 10, 0 }, new object[] { 1660, "0.50", 0, 10, 0 } };
+            var noPuts = Puts2.Select(s => new[] { s[0], s[1], 0, 0, 0 }).ToArray();
+            new IOZ().GenerateTemplate(new[] { Bulletin(Day1, lowCalls, Puts1), Bulletin(Day2, Calls2, noPuts), new DBParser() }, gbp, new TemplateBuilder(document, gbp, false));
+            Assert.Equal(new[] { "1.640", "1.640", "1.640", "1.650", "1.640" },
+                document.SelectNodes("/chart/window/indicator[name='main']/object").Cast<XmlNode>().Select(o => Value(o, "value_0")));
         }
 
         [Fact]
@@ -222,9 +242,7 @@ namespace Tests
                 "<window>", "<indicator>", "name=" + TemplateBuilder.SecondWindowName, "</indicator>", "</window>", "</chart>" });
             var document = new XmlDocument();
             document.Load(new TemplateReader(path));
-            var db = new DBParser();
-            new CMEDBParser().Parse(new MemoryStream(Section(27, "BRITISH POUND CALL OPTIONS", "BRIT PND CALL", Day1, Calls1)), db);
-            new CMEDBParser().Parse(new MemoryStream(Section(28, "BRITISH POUND PUT OPTIONS", "BRIT PND PUT", Day1, Puts1)), db);
+            var db = Bulletin(Day1, Calls1, Puts1);
             var gbp = CurrencyInfo.AvailableCurrencyInfoList[0];
 
             var e = Assert.Throws<TemplateNotFound>(() => new IOZ().GenerateTemplate(new[] { db }, gbp, new TemplateBuilder(document, gbp, false)));

@@ -69,10 +69,12 @@ namespace A_IOZ
 					}
 				}
 			}
+			// Without open interest on both sides there are no zones for this day; this also
+			// leaves out a day with no matching strikes.
+			if (callOI == 0 || putOI == 0)
+				return;
 			list.Sort((s1, s2) => s1.Strike.CompareTo(s2.Strike));
 			var num = list.Count - 1;
-			// An empty list makes num -1 and these lines throw, so at least one matching strike
-			// must exist.
 			list[0].CallV = list[0].CallOISumm;
 			list[num].PutV = list[num].PutOISumm;
 			var output = new StringBuilder();
@@ -80,14 +82,13 @@ namespace A_IOZ
 			StrikeInfo toOTP7 = null;
 			StrikeInfo fromOTC4 = null;
 			StrikeInfo toOTP4 = null;
-			// Starts at 1 because index 0 (calls) and index num (puts) are seeded above; a
-			// single-strike set runs no iterations, leaves the 40%/70% markers null, and the
-			// Strike reads below then throw.
-			for (int i = 1; i <= num; i++)
+			// Starts at 0, so the seeded endpoints, index 0 (calls) and index num (puts), get
+			// their percentages and can be the first strike past a threshold.
+			for (int i = 0; i <= num; i++)
 			{
 				var ci1 = list[i];
 				var pi1 = list[num - i];
-				ci1.CallV = ci1.CallOISumm + list[i - 1].CallV;
+				ci1.CallV = ci1.CallOISumm + (i > 0 ? list[i - 1].CallV : 0);
 				// Call share is cumulative from the lowest strike upward; put share is cumulative
 				// from the highest strike downward, so each pass fills one side from opposite
 				// ends.
@@ -98,7 +99,7 @@ namespace A_IOZ
 					fromOTC7 = ci1;
 				if (fromOTC4 == null && ci1.CallVPerc >= 0.4f)
 					fromOTC4 = ci1;
-				pi1.PutV = pi1.PutOISumm + list[num - i + 1].PutV;
+				pi1.PutV = pi1.PutOISumm + (i > 0 ? list[num - i + 1].PutV : 0);
 				pi1.PutVPerc = (float)pi1.PutV / (float)putOI;
 				if (toOTP7 == null && pi1.PutVPerc >= 0.7f)
 					toOTP7 = pi1;
@@ -110,7 +111,6 @@ namespace A_IOZ
 			{
 				var si = list[i];
 				// Strict greater-than keeps the lowest strike when several are equally balanced.
-				// Seeded endpoints keep a 0 percentage, so they compete with one side at zero.
 				if (balanceYellow == null || Math.Abs(balanceYellow.PutVPerc - balanceYellow.CallVPerc) > Math.Abs(si.PutVPerc - si.CallVPerc))
 					balanceYellow = si;
 				output.Append(si.CallVPerc.ToString("0.00"));
