@@ -88,7 +88,8 @@ namespace A_IOZ
 			{
 				var ci1 = list[i];
 				var pi1 = list[num - i];
-				ci1.CallV = ci1.CallOISumm + (i > 0 ? list[i - 1].CallV : 0);
+				if (i > 0)
+					ci1.CallV = ci1.CallOISumm + list[i - 1].CallV;
 				// Call share is cumulative from the lowest strike upward; put share is cumulative
 				// from the highest strike downward, so each pass fills one side from opposite
 				// ends.
@@ -99,7 +100,8 @@ namespace A_IOZ
 					fromOTC7 = ci1;
 				if (fromOTC4 == null && ci1.CallVPerc >= 0.4f)
 					fromOTC4 = ci1;
-				pi1.PutV = pi1.PutOISumm + (i > 0 ? list[num - i + 1].PutV : 0);
+				if (i > 0)
+					pi1.PutV = pi1.PutOISumm + list[num - i + 1].PutV;
 				pi1.PutVPerc = (float)pi1.PutV / (float)putOI;
 				if (toOTP7 == null && pi1.PutVPerc >= 0.7f)
 					toOTP7 = pi1;
